@@ -13,8 +13,8 @@ namespace WorkerService.Models
     public class SourceContact
     {
 
-        public string Id { get; set; }
-        public string SourceId { get; set; }
+        public int Id { get; set; }
+        public int SourceId { get; set; }
         public string UserName { get; set; }
         public string Responsibility { get; set; }
         public string Email { get; set; }
@@ -25,7 +25,7 @@ namespace WorkerService.Models
 
     public class SourceMaster
     {
-        public string Id { get; set; }
+        public int Id { get; set; }
         public string Source { get; set; }
         public string DataRetentionPeriod { get; set; }
     }

@@ -1,14 +1,23 @@
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Quartz;
 using Quartz.Impl;
+using Quartz.Spi;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using WorkerService.Jobs;
 
 namespace WorkerService.Schedular
 {
     partial class MySchedular : IHostedService
     {
+        private readonly IServiceProvider serviceProvider;
+
+        public MySchedular(IServiceProvider serviceProvider)
+        {
+            this.serviceProvider = serviceProvider;
+        }
 
         public IScheduler Scheduler { get; set; }
 
@@ -16,6 +25,19 @@ namespace WorkerService.Schedular
         {
             Scheduler = await GetScheduleAsync(cancellationToken);
             await Scheduler.Start();
+        }
+
+        private async Task<IScheduler> GetScheduleAsync(CancellationToken cancellationToken)
+        {
+            var sched_fact = serviceProvider.GetRequiredService<ISchedulerFactory>();
+            var sched = await sched_fact.GetScheduler(cancellationToken);
+            var fact = serviceProvider.GetRequiredService<IJobFactory>();
+            sched.JobFactory = fact;
+            IJobDetail job = JobBuilder.Create<NotificationJob>().WithIdentity("NotificationJob1", "group1").Build();
+            ITrigger trigger = TriggerBuilder.Create().StartNow().WithSchedule(CronScheduleBuilder.DailyAtHourAndMinute(7, 25)).Build();
+
+            await sched.ScheduleJob(job, trigger, cancellationToken);
+            return sched;
         }
 
         /// <summary>

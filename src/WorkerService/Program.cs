@@ -1,32 +1,38 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Quartz;
 using Quartz.Impl;
 using Quartz.Spi;
+using WorkerService;
 using WorkerService.Jobs;
 using WorkerService.JobFactory;
+using WorkerService.Schedular;
 
 class Program
 {
+    internal static IConfiguration Configuration { get; private set; }
+
     static async Task Main(string[] args)
     {
-        var services = new ServiceCollection();
-        services.AddScoped<NotificationJob, NotificationJob>();
-        services.AddSingleton<IJobFactory, MyJobFactory>();
-        services.AddSingleton<ISchedulerFactory, StdSchedulerFactory>();
+        await CreateHost(args).RunAsync();
+    }
 
-        var serviceProvider = services.BuildServiceProvider();
-        var sched_fact = serviceProvider.GetRequiredService<ISchedulerFactory>();
-        var sched = await sched_fact.GetScheduler();
-        var fact = serviceProvider.GetRequiredService<IJobFactory>();
-        sched.JobFactory = fact;
-        await sched.Start();
-        IJobDetail job = JobBuilder.Create<NotificationJob>().WithIdentity("NotificationJob1", "group1").Build();
-        ITrigger trigger = TriggerBuilder.Create().StartNow().WithSchedule(CronScheduleBuilder.DailyAtHourAndMinute(7, 25)).Build();
-
-        await sched.ScheduleJob(job, trigger);
+    internal static IHost CreateHost(string[] args)
+    {
+        var host = Host.CreateDefaultBuilder(args).ConfigureServices(services =>
+        {
+            services.AddScoped<NotificationJob, NotificationJob>();
+            services.AddSingleton<IJobFactory, MyJobFactory>();
+            services.AddSingleton<ISchedulerFactory, StdSchedulerFactory>();
+            services.AddHostedService<MySchedular>();
+            services.AddHostedService<Worker>();
+        }).Build();
+        Configuration = host.Services.GetRequiredService<IConfiguration>();
+        return host;
     }
 
 }

@@ -37,7 +37,7 @@ namespace WorkerService.Data
 
                             s.Id = dtExcel.Rows[i]["Id"] == DBNull.Value ? 0 : Convert.ToInt32(dtExcel.Rows[i]["Id"]);
 
-                            s.Name = dtExcel.Rows[i]["Name"] == DBNull.Value ? null : Convert.ToString(dtExcel.Rows[i]["Name"]);
+                            s.Source = dtExcel.Rows[i]["Name"] == DBNull.Value ? null : Convert.ToString(dtExcel.Rows[i]["Name"]);
 
                             lstmaster.Add(s);
                         }
