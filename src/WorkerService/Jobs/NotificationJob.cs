@@ -77,7 +77,7 @@ namespace WorkerService.Jobs
                 var parentresult = dtFiltered1.AsEnumerable().Where(r => (r.Field<string>("ExpiryDate") == "3" || r.Field<string>("ExpiryDate") == "7")
                && r.Field<string>("Email") != "" && r.Field<string>("Source") != "SPM"
                );
-                var strin = String.Join(Environment.NewLine, parentresult.Select(x => x.Field<string>("Email")));
+                var strin = String.Join(",", parentresult.Select(x => x.Field<string>("Email")));
 
                 try
                 {
@@ -176,7 +176,7 @@ namespace WorkerService.Jobs
                         using (SmtpClient smtp = new SmtpClient())
                         {
                             smtp.Credentials = new System.Net.NetworkCredential("notifications@mailer.example", "<smtp-app-password>");
-                            smtp.Host = "smtp.gmail.com";
+                            smtp.Host = Program.Configuration["SmtpHost"];
                             smtp.EnableSsl = true;
                             smtp.UseDefaultCredentials = false;
                             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
