@@ -39,7 +39,7 @@ namespace WorkerService.Tests
 
             Assert.Equal(new[] { "101|CRM|ann@example.com", "102|CRM|ben@example.com" },
                 StandIn.Query("SELECT SubjectId, Source, UserEmail FROM [ExpiredEmailSent] ORDER BY SubjectId"));
-            Assert.Equal(new[] { "101|1", "102|1", "103|0", "104|0" },
+            Assert.Equal(new[] { "101|1", "102|1", "103|0", "104|0", "105|0" },
                 StandIn.Query("SELECT SubjectCode, Status IS NOT NULL FROM [DataSubjectMonitoring] ORDER BY SubjectCode"));
             var log = AppContext.BaseDirectory + "\\Logs\\AppEventLog_" + DateTime.Now.Date.ToShortDateString().Replace('/', '_') + ".txt";
             Assert.Contains("15minutesrun", File.ReadAllLines(log));
@@ -51,7 +51,7 @@ namespace WorkerService.Tests
             using var host = StandIn.Database(14333, "--SmtpHost=localhost");
             await StandIn.RunNotificationJob(host);
 
-            Assert.Equal(new[] { "101|Sending Failed", "102|Sending Failed", "103|", "104|" },
+            Assert.Equal(new[] { "101|Sending Failed", "102|Sending Failed", "103|", "104|", "105|" },
                 StandIn.Query("SELECT SubjectCode, Status FROM [DataSubjectMonitoring] ORDER BY SubjectCode"));
             Assert.Empty(StandIn.Query("SELECT * FROM [ExpiredEmailSent]"));
         }
