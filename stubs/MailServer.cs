@@ -1,6 +1,6 @@
 // Stand-in for the SMTP server, for tries and tests only: SmtpServer on 127.0.0.1, port 587, offering STARTTLS with a
 // self-signed certificate for localhost that it makes at start and writes out as a PEM file.
-// Each message it accepts is saved as an .eml file in its folder.
+// Each message it accepts is saved as an .eml file in its folder, after an X-Envelope-To line naming its recipients.
 using System.Buffers;
 using System.Net;
 using System.Security.Cryptography;
@@ -42,7 +42,8 @@ public class MailServer : MessageStore
         ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
     {
         var path = Path.Combine(folder, $"{DateTime.Now:yyyyMMdd-HHmmss-fff}-{Guid.NewGuid():N}.eml");
-        await File.WriteAllBytesAsync(path, buffer.ToArray(), cancellationToken);
+        var envelope = $"X-Envelope-To: {string.Join(", ", transaction.To.Select(to => $"{to.User}@{to.Host}"))}\r\n";
+        await File.WriteAllBytesAsync(path, [.. System.Text.Encoding.ASCII.GetBytes(envelope), .. buffer.ToArray()], cancellationToken);
         return SmtpResponse.Ok;
     }
 }

@@ -7,4 +7,5 @@ INSERT INTO [DataSubjectMonitoring] (SubjectCode, SourceId, FirstName, LastName,
     (102, 1, 'Ben', 'Seven', 'ben@example.com', date('now', 'localtime', '+7 days', '-12 months')),
     (103, 1, 'Cat', 'Thirty', 'cat@example.com', date('now', 'localtime', '+30 days', '-12 months')),
     (104, 2, 'Dan', 'Spm', 'dan@example.com', date('now', 'localtime', '+3 days', '-24 months')),
-    (105, 1, 'Eve', 'NoEmail', '', date('now', 'localtime', '+7 days', '-12 months'));
+    (105, 1, 'Eve', 'NoEmail', '', date('now', 'localtime', '+7 days', '-12 months')),
+    (106, 1, 'Fay', 'NullEmail', NULL, date('now', 'localtime', '+3 days', '-12 months'));

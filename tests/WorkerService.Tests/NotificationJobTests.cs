@@ -12,6 +12,8 @@ namespace WorkerService.Tests
 {
     public class NotificationJobTests
     {
+        static readonly string EventLog = AppContext.BaseDirectory + "\\Logs\\AppEventLog_" + DateTime.Now.Date.ToShortDateString().Replace('/', '_') + ".txt";
+
         [Fact]
         public async Task MailsTheSubjectsThreeAndSevenDaysFromExpiryOnceAndRecordsEachSend()
         {
@@ -31,7 +33,8 @@ namespace WorkerService.Tests
             }
 
             var mail = File.ReadAllText(Directory.GetFiles(folder, "*.eml").Single());
-            Assert.Contains("To: ann@example.com, ben@example.com\r\n", mail);
+            Assert.StartsWith("X-Envelope-To: ann@example.com, ben@example.com\r\n", mail);
+            Assert.DoesNotContain("\r\nTo:", mail);
             var html = mail.Split("Content-Type: text/html")[1].Split("\r\n\r\n")[1].Split("--")[0];
             Assert.Equal(File.ReadAllText("MessageTemplate/ExpiryNotifyDSMonitoring.html"), Encoding.UTF8.GetString(Convert.FromBase64String(html)));
             foreach (var image in new[] { "myImageID3", "myImageIDfb", "myImageIDinsta" })
@@ -39,10 +42,9 @@ namespace WorkerService.Tests
 
             Assert.Equal(new[] { "101|CRM|ann@example.com", "102|CRM|ben@example.com" },
                 StandIn.Query("SELECT SubjectId, Source, UserEmail FROM [ExpiredEmailSent] ORDER BY SubjectId"));
-            Assert.Equal(new[] { "101|1", "102|1", "103|0", "104|0", "105|0" },
-                StandIn.Query("SELECT SubjectCode, Status IS NOT NULL FROM [DataSubjectMonitoring] ORDER BY SubjectCode"));
-            var log = AppContext.BaseDirectory + "\\Logs\\AppEventLog_" + DateTime.Now.Date.ToShortDateString().Replace('/', '_') + ".txt";
-            Assert.Contains("15minutesrun", File.ReadAllLines(log));
+            Assert.Equal(new[] { "101|Sent", "102|Sent", "103|", "104|", "105|", "106|" },
+                StandIn.Query("SELECT SubjectCode, Status FROM [DataSubjectMonitoring] ORDER BY SubjectCode"));
+            Assert.Contains("15minutesrun", File.ReadAllLines(EventLog));
         }
 
         [Fact]
@@ -51,9 +53,27 @@ namespace WorkerService.Tests
             using var host = StandIn.Database(14333, "--SmtpHost=localhost");
             await StandIn.RunNotificationJob(host);
 
-            Assert.Equal(new[] { "101|Sending Failed", "102|Sending Failed", "103|", "104|", "105|" },
+            Assert.Equal(new[] { "101|Sending Failed", "102|Sending Failed", "103|", "104|", "105|", "106|" },
                 StandIn.Query("SELECT SubjectCode, Status FROM [DataSubjectMonitoring] ORDER BY SubjectCode"));
             Assert.Empty(StandIn.Query("SELECT * FROM [ExpiredEmailSent]"));
+        }
+
+        [Fact]
+        public async Task LogsWhyTheJobStoppedWhenTheMessageTemplateIsMissing()
+        {
+            using var host = StandIn.Database(14334, "--SmtpHost=localhost");
+            File.Delete(EventLog);
+            File.Move("MessageTemplate/ExpiryNotifyDSMonitoring.html", "template.html");
+            try
+            {
+                await StandIn.RunNotificationJob(host);
+            }
+            finally
+            {
+                File.Move("template.html", "MessageTemplate/ExpiryNotifyDSMonitoring.html");
+            }
+
+            Assert.Contains("System.IO.FileNotFoundException", File.ReadAllText(EventLog));
         }
     }
 }

@@ -104,6 +104,7 @@ namespace WorkerService.Data
         public void WriteToFile(string Message)
         {
             string filepath = System.AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\AppEventLog_" + DateTime.Now.Date.ToShortDateString().Replace('/', '_') + ".txt";
+            Directory.CreateDirectory(Path.GetDirectoryName(filepath));
             if (!File.Exists(filepath))
             {
                 // Create a file to write to.   

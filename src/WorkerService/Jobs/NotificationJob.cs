@@ -75,7 +75,7 @@ namespace WorkerService.Jobs
                 DataTable dtFiltered1 = rtn1.Copy();
                 DataTable dtparentuser = dtFiltered1.Clone();
                 var parentresult = dtFiltered1.AsEnumerable().Where(r => (r.Field<string>("ExpiryDate") == "3" || r.Field<string>("ExpiryDate") == "7")
-               && r.Field<string>("Email") != "" && r.Field<string>("Source") != "SPM"
+               && !string.IsNullOrEmpty(r.Field<string>("Email")) && r.Field<string>("Source") != "SPM"
                );
                 var strin = String.Join(",", parentresult.Select(x => x.Field<string>("Email")));
 
@@ -111,7 +111,7 @@ namespace WorkerService.Jobs
                                             {
 
                                                 command1.CommandType = CommandType.StoredProcedure;
-                                                command1.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar) { IsNullable = false, Value = row[0] });
+                                                command1.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar) { IsNullable = false, Value = "Sent" });
                                                 command1.Parameters.Add(new SqlParameter("@source", SqlDbType.VarChar) { IsNullable = true, Value = row["Source"] });
                                                 command1.Parameters.Add(new SqlParameter("@SubjectId", SqlDbType.Int) { IsNullable = false, Value = Convert.ToInt32(row["SubjectId"]) });
                                                 var status1 = command1.ExecuteNonQuery();
@@ -145,6 +145,7 @@ namespace WorkerService.Jobs
                 }
                 catch (Exception ex)
                 {
+                    Dbops.WriteToFile(ex.ToString());
                 }
             }
         }
@@ -160,8 +161,9 @@ namespace WorkerService.Jobs
                 string result = "";
                 try
                 {
-                    using (MailMessage mm = new MailMessage("notifications@mailer.example", MailList))
+                    using (MailMessage mm = new MailMessage { From = new MailAddress("notifications@mailer.example") })
                     {
+                        mm.Bcc.Add(MailList);
                         mm.Subject = Subject;
                         mm.Body = Message;
                         mm.IsBodyHtml = true;
@@ -175,7 +177,7 @@ namespace WorkerService.Jobs
 
                         using (SmtpClient smtp = new SmtpClient())
                         {
-                            smtp.Credentials = new System.Net.NetworkCredential("notifications@mailer.example", "<smtp-app-password>");
+                            smtp.Credentials = new System.Net.NetworkCredential("notifications@mailer.example", Program.Configuration["SmtpPassword"]);
                             smtp.Host = Program.Configuration["SmtpHost"];
                             smtp.EnableSsl = true;
                             smtp.UseDefaultCredentials = false;
