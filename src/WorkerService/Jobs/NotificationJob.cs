@@ -69,7 +69,7 @@ namespace WorkerService.Jobs
             }
 
 
-            var rtn1 = IEnumerableExtensions.AsDataTable(lstObj);
+            var rtn1 = lstObj.AsDataTable();
             if (rtn1.Rows.Count > 0)
             {
                 DataTable dtFiltered1 = rtn1.Copy();
@@ -101,7 +101,7 @@ namespace WorkerService.Jobs
                                     command.Parameters.Add(new SqlParameter("@useremail", SqlDbType.VarChar) { IsNullable = true, Value = row["Email"] });
                                     command.Parameters.Add(new SqlParameter("@source", SqlDbType.VarChar) { IsNullable = true, Value = row["Source"] });
                                     command.Parameters.Add(new SqlParameter("@SubjectId", SqlDbType.Int) { IsNullable = false, Value = Convert.ToInt32(row["SubjectId"]) });
-                                    var res11 = command.ExecuteNonQuery();
+                                    command.ExecuteNonQuery();
                                     if (res == "Notification Sent Successfully...")
                                     {
                                         using (var sqlconn1 = new SqlConnection(DatabaseLayer.Connections.CALTARIXLiveConnString))
@@ -114,7 +114,7 @@ namespace WorkerService.Jobs
                                                 command1.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar) { IsNullable = false, Value = "Sent" });
                                                 command1.Parameters.Add(new SqlParameter("@source", SqlDbType.VarChar) { IsNullable = true, Value = row["Source"] });
                                                 command1.Parameters.Add(new SqlParameter("@SubjectId", SqlDbType.Int) { IsNullable = false, Value = Convert.ToInt32(row["SubjectId"]) });
-                                                var status1 = command1.ExecuteNonQuery();
+                                                command1.ExecuteNonQuery();
 
                                             }
                                         }
@@ -137,7 +137,7 @@ namespace WorkerService.Jobs
                                     command1.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar) { IsNullable = false, Value = "Sending Failed" });
                                     command1.Parameters.Add(new SqlParameter("@source", SqlDbType.VarChar) { IsNullable = true, Value = row["Source"] });
                                     command1.Parameters.Add(new SqlParameter("@SubjectId", SqlDbType.Int) { IsNullable = false, Value = Convert.ToInt32(row["SubjectId"]) });
-                                    var status1 = command1.ExecuteNonQuery();
+                                    command1.ExecuteNonQuery();
                                 }
                             }
                         }
@@ -151,7 +151,7 @@ namespace WorkerService.Jobs
         }
 
 
-        private readonly Data.DbOperations Dbops = new Data.DbOperations();
+        private readonly DbOperations Dbops = new DbOperations();
 
         public string SendMail(string MailList, string Subject, string Message, string MailCCList)
         {
@@ -167,7 +167,7 @@ namespace WorkerService.Jobs
                         mm.Subject = Subject;
                         mm.Body = Message;
                         mm.IsBodyHtml = true;
-                        System.Net.Mail.AlternateView htmlView = System.Net.Mail.AlternateView.CreateAlternateViewFromString(mm.Body, Encoding.UTF8, "text/html");
+                        AlternateView htmlView = AlternateView.CreateAlternateViewFromString(mm.Body, Encoding.UTF8, "text/html");
 
                         htmlView.LinkedResources.Add(new LinkedResource(@"Images/Payment/tlogo.png") { ContentId = "myImageID3" });
                         htmlView.LinkedResources.Add(new LinkedResource(@"Images/facebook.png") { ContentId = "myImageIDfb" });
