@@ -29,10 +29,10 @@ namespace WorkerService.Schedular
 
         private async Task<IScheduler> GetScheduleAsync(CancellationToken cancellationToken)
         {
-            var sched_fact = serviceProvider.GetRequiredService<ISchedulerFactory>();
-            var sched = await sched_fact.GetScheduler(cancellationToken);
-            var fact = serviceProvider.GetRequiredService<IJobFactory>();
-            sched.JobFactory = fact;
+            var schedulerFactory = serviceProvider.GetRequiredService<ISchedulerFactory>();
+            var sched = await schedulerFactory.GetScheduler(cancellationToken);
+            var jobFactory = serviceProvider.GetRequiredService<IJobFactory>();
+            sched.JobFactory = jobFactory;
             IJobDetail job = JobBuilder.Create<NotificationJob>().WithIdentity("NotificationJob1", "group1").Build();
             ITrigger trigger = TriggerBuilder.Create().StartNow().WithSchedule(CronScheduleBuilder.DailyAtHourAndMinute(7, 25)).Build();
 

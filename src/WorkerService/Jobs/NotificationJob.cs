@@ -69,20 +69,20 @@ namespace WorkerService.Jobs
             }
 
 
-            var rtn1 = lstObj.AsDataTable();
-            if (rtn1.Rows.Count > 0)
+            var dtSubjects = lstObj.AsDataTable();
+            if (dtSubjects.Rows.Count > 0)
             {
-                DataTable dtFiltered1 = rtn1.Copy();
-                DataTable dtparentuser = dtFiltered1.Clone();
-                var parentresult = dtFiltered1.AsEnumerable().Where(r => (r.Field<string>("ExpiryDate") == "3" || r.Field<string>("ExpiryDate") == "7")
+                DataTable dtFiltered = dtSubjects.Copy();
+                DataTable dtparentuser = dtFiltered.Clone();
+                var parentresult = dtFiltered.AsEnumerable().Where(r => (r.Field<string>("ExpiryDate") == "3" || r.Field<string>("ExpiryDate") == "7")
                && !string.IsNullOrEmpty(r.Field<string>("Email")) && r.Field<string>("Source") != "SPM"
                );
-                var strin = String.Join(",", parentresult.Select(x => x.Field<string>("Email")));
+                var mailList = String.Join(",", parentresult.Select(x => x.Field<string>("Email")));
 
                 try
                 {
                     string Msg = File.ReadAllText(@"MessageTemplate/ExpiryNotifyDSMonitoring.html", Encoding.UTF8);
-                    var res = SendMail(strin, "testing", Msg, "");
+                    var res = SendMail(mailList, "testing", Msg, "");
 
                     if (res == "Notification Sent Successfully...")
                     {
