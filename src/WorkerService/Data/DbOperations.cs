@@ -64,7 +64,7 @@ namespace WorkerService.Data
 
                     using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                     {
-                        DataTable dtExcel = new DataTable(); ;
+                        DataTable dtExcel = new DataTable();
                         sda.Fill(dtExcel);
                         conn.Close();
 

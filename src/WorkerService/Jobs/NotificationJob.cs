@@ -34,7 +34,7 @@ namespace WorkerService.Jobs
 
                     using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                     {
-                        DataTable dtExcel = new DataTable(); ;
+                        DataTable dtExcel = new DataTable();
                         sda.Fill(dtExcel);
                         conn.Close();
 
